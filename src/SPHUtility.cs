@@ -6,6 +6,8 @@ using Unity.Burst;
 
 using static Unity.Mathematics.math;
 using System.Runtime.CompilerServices;
+using System.Threading;
+using Unity.Collections.LowLevel.Unsafe;
 
 internal static class SPHUtility
 {
@@ -180,6 +182,12 @@ internal static class SPHUtility
         public NativeArray<int> cellStart;
         public float spacing;
         public int tableSize;
+
+        public unsafe void Execute(int i)
+        {
+            // Parallel iterations can land in the same cell, so the count is added atomically.
+            Interlocked.Increment(ref ((int*)cellStart.GetUnsafePtr())[Hash.HashPos(particles[i].position, spacing, tableSize)]);
+        }
     }
 
     [BurstCompile]
@@ -191,6 +199,14 @@ internal static class SPHUtility
         [NativeDisableParallelForRestriction] public NativeArray<int> cellEntries;
         public float spacing;
         public int tableSize;
+
+        public unsafe void Execute(int i)
+        {
+            // cellStart holds each bucket's running end offset; every particle claims the slot below
+            // it, so once all are sorted cellStart[id] is the start of bucket id.
+            int slot = Interlocked.Decrement(ref ((int*)cellStart.GetUnsafePtr())[Hash.HashPos(particles[i].position, spacing, tableSize)]);
+            cellEntries[slot] = i;
+        }
     }
     #endregion
 
@@ -329,6 +345,26 @@ internal static class SPHUtility
         [NativeDisableParallelForRestriction] public NativeArray<float> maxVelocity;
         public float maxVel;
         public int staticParticlesOffset;
+
+        public void Execute(int i)
+        {
+            var ii = i + staticParticlesOffset;
+            var p = particles[ii];
+            // acceleration holds only dynamic particles, indexed from zero.
+            p.velocity += (acceleration[i] + gravityAcc) * deltaTime;
+
+            // Clamps the speed to maxVel, keeping the direction.
+            float speedSq = lengthsq(p.velocity);
+            if (speedSq > maxVel * maxVel)
+            {
+                p.velocity *= maxVel / sqrt(speedSq);
+                speedSq = maxVel * maxVel;
+            }
+            // Kept squared; the time step takes the square root of the pass's maximum.
+            maxVelocity[0] = max(maxVelocity[0], speedSq);
+
+            particles[ii] = p;
+        }
     }
 
     [BurstCompile]
