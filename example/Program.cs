@@ -21,8 +21,8 @@ spawnPoint.position = new Vector3(0, 3, 0);
 spawnPoint.Rotate(Vector3.up, 30, Space.World);
 spawnPoint.Rotate(spawnPoint.right, 70, Space.World);
 
-// The obstacle: a flat 8 x 8 grid of points, 0.2 apart, 1.5 below the spawn point.
-var obstacleMesh = new Mesh { vertices = Enumerable.Range(0, 64).Select(i => new Vector3(i % 8 * 0.2f - 0.7f, 0, i / 8 * 0.2f - 0.7f)).ToArray() };
+// The obstacle: a flat 16 x 16 grid of points, 0.1 apart, 1.5 below the spawn point.
+var obstacleMesh = new Mesh { vertices = Enumerable.Range(0, 256).Select(i => new Vector3(i % 16 * 0.1f - 0.75f, 0, i / 16 * 0.1f - 0.75f)).ToArray() };
 var obstacle = new GameObject("Obstacle");
 obstacle.transform.position = new Vector3(0, 1.5f, 0);
 var staticCollider = obstacle.AddComponent<SPHStaticCollider>();
