@@ -23,9 +23,9 @@ public class WaterfallSPHRectangleSpawner : WaterfallSPHSpawner
         Vector3 particlePosition;
 
         float spacing = spacingMult * particleRadius;
-        // Half the total extent, used to centre the grid. With 4 columns and spacing 0.5, offset.x
-        // is 1 and x runs from -1 to 0.5, so the grid sits slightly off centre.
-        float2 offset = spawnInAxis * spacing * 0.5f;
+        // Half the distance between the outer particles, used to centre the grid. With 4 columns
+        // and spacing 0.5, offset.x is 0.75 and x runs from -0.75 to 0.75.
+        float2 offset = (spawnInAxis - 1) * spacing * 0.5f;
         // The grid is flat in the local XY plane and emits along local forward.
         particlePosition.z = 0;
 
