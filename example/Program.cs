@@ -49,20 +49,21 @@ var meshCollider = new GameObject("MeshCollider").AddComponent<WaterfallSPHMeshC
 Engine.SetField(meshCollider, "_positionMesh", obstacleMesh);
 
 uint[] Args() { var args = new uint[5]; Graphics.drawnArgs.GetData(args); return args; }
+ComputeBuffer ParticleBuffer() => (ComputeBuffer)material.values["_particles"];
 SPHUtility.Particle[] Fluid()
 {
-    var buffer = (ComputeBuffer)material.values["_particles"];
-    var particles = new SPHUtility.Particle[buffer.count];
-    buffer.GetData(particles);
+    var particles = new SPHUtility.Particle[ParticleBuffer().count];
+    ParticleBuffer().GetData(particles);
     return particles[obstacleMesh.vertexCount..(int)Args()[1]];
 }
 void Frames(int count) { for (int i = 0; i < count; i++) Engine.Frame(); }
 void PrintFluid(string when)
 {
     var fluid = Fluid();
+    var args = Args();
     Vector3 min = fluid.Select(p => (Vector3)p.position).Aggregate((a, b) => math.min(a, b));
     Vector3 max = fluid.Select(p => (Vector3)p.position).Aggregate((a, b) => math.max(a, b));
-    Console.WriteLine($"{when}: drawn {Args()[1]} instances of {Args()[0]} indices, {obstacleMesh.vertexCount} static, {fluid.Length} fluid, " +
+    Console.WriteLine($"{when}: drawn {args[1]} instances of {args[0]} indices, {obstacleMesh.vertexCount} static, {fluid.Length} fluid, " +
         $"fluid from {min} to {max}, mean speed {fluid.Average(p => math.length(p.velocity)):F2}, " +
         $"{fluid.Count(p => p.position.y > 1.5f && math.abs(p.position.x) < 0.8f && math.abs(p.position.z) < 0.8f)} above the obstacle, _Size {material.values["_Size"]}");
 }
@@ -96,7 +97,7 @@ Frames(1);
 Input.Press(KeyCode.R);
 Frames(1);
 Input.Release(KeyCode.R);
-Console.WriteLine($"labels: {string.Join(" | ", GUI.labels).Replace('\n', ' ')}; particle buffer {((ComputeBuffer)material.values["_particles"]).count}, drawn {Args()[1]}");
+Console.WriteLine($"labels: {string.Join(" | ", GUI.labels).Replace('\n', ' ')}; particle buffer {ParticleBuffer().count}, drawn {Args()[1]}");
 
 Console.WriteLine("5. Flying the camera forward, right and up, then turning it with the middle mouse button");
 var cameraTransform = cameraObject.transform;
@@ -129,7 +130,7 @@ meshCollider.GetPositions(positions);
 Console.WriteLine($"mesh collider positions: {positions.Count}, first {positions[0]}");
 
 Console.WriteLine("7. Destroying the objects");
-var particleBuffer = (ComputeBuffer)material.values["_particles"];
+var particleBuffer = ParticleBuffer();
 foreach (var gameObject in new[] { cameraObject, simulation, obstacle, rectangleSpawner.gameObject, meshCollider.gameObject })
     Object.Destroy(gameObject);
 Console.WriteLine($"particle buffer valid: {particleBuffer.IsValid()}, args buffer valid: {Graphics.drawnArgs.IsValid()}");
