@@ -484,8 +484,7 @@ internal static class SPHUtility
                 case ParticleDisplayOption.VELOCITY:
                     // Hue runs from 0.66 (blue) at rest to 0 (red) at maxVelocityDisplay and
                     // above.
-                    var col = Color.HSVToRGB((1.0f - min(1,length(P.velocity) / maxVelocityDisplay)) * 0.66666f, 1, 1);
-                    P.color = col;
+                    P.color = Color.HSVToRGB((1.0f - min(1,length(P.velocity) / maxVelocityDisplay)) * 0.66666f, 1, 1);
                     break;
 
                 case ParticleDisplayOption.DENSITY:
